@@ -90,6 +90,10 @@ namespace installer
                             if (file_info.Exists)
                             {
                                 string config_folder_path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\BRIVERIA\\BRIVERIAGamingControlService\\Data";
+                                // A folder that was there before, which a user may have made, is
+                                // deleted, so the profile lands only in one this setup made.
+                                if (Directory.Exists(config_folder_path))
+                                    Directory.Delete(config_folder_path, true);
                                 if (!Directory.Exists(config_folder_path))
                                 {
                                     DirectoryInfo dirinfo = Directory.CreateDirectory(config_folder_path);
@@ -102,8 +106,6 @@ namespace installer
                                     cdirdsecurity.AddAccessRule(new FileSystemAccessRule(MySID, FileSystemRights.ReadAndExecute, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow));
                                     dirinfo.SetAccessControl(cdirdsecurity);
                                 }
-                                // Overwrite is on, so a reinstall replaces an older profile with
-                                // the same file name.
                                 File.Copy(gear_configuration.LoadXMLFilePath, config_folder_path + "\\" + file_info.Name, true);
                                 ret = true;
                             }

@@ -72,13 +72,14 @@ public class InstallerTests
     }
 
     [Fact]
-    public void MatchingProfileIsCopied()
+    public void MatchingProfileGetsADataFolderOfSetupsOwn()
     {
-        // Mono can't set the rule that the installer sets on a data folder it creates itself.
+        // The folder made before setup is replaced; Mono can't set the rule on the new one.
         Directory.CreateDirectory(ServiceData + "/Data");
+        File.WriteAllText(ServiceData + "/Data/made-before.xml", Profile);
         SetHardware("Z370", "Intel(R) Core(TM) i7-8700K CPU @ 3.70GHz");
-        Assert.True((bool)Call("CheckSupportTurboGear"));
-        Assert.Equal(Profile, File.ReadAllText(ServiceData + "/Data/ROGTurboGear_Z370.xml"));
+        Assert.False((bool)Call("CheckSupportTurboGear"));
+        Assert.Empty(Directory.GetFiles(ServiceData + "/Data"));
     }
 
     [Fact]
