@@ -133,6 +133,7 @@ namespace installer
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
         private void RestopBRIVERIAGamingControlService()
