@@ -77,7 +77,7 @@ namespace installer
                     
                     if (!string.IsNullOrEmpty(config_folder))
                     {
-                        string CPU_type = GetCPUTType();
+                        string CPU_type = GetCPUType();
                         string model_name = GetModelName();
                         string config_file_path = string.Format("{0}\\ROGTurboGear_{1}.xml", config_folder, model_name);
                         if (File.Exists(config_file_path))
@@ -184,7 +184,7 @@ namespace installer
             { }
             return retval;
         }
-        private string GetCPUTType()
+        private string GetCPUType()
         {
             string retval = string.Empty;
             try
