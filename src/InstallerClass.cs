@@ -193,13 +193,13 @@ namespace installer
                 baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 if (baseKey != null)
                 {
-                    RegistryKey bios_key = baseKey.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0", false);
-                    if (bios_key != null)
+                    RegistryKey cpu_key = baseKey.OpenSubKey("HARDWARE\\DESCRIPTION\\System\\CentralProcessor\\0", false);
+                    if (cpu_key != null)
                     {
-                        object obj_cpu_name = bios_key.GetValue("ProcessorNameString", string.Empty);
+                        object obj_cpu_name = cpu_key.GetValue("ProcessorNameString", string.Empty);
                         if (obj_cpu_name != null)
                             retval = obj_cpu_name.ToString();
-                        bios_key.Close();
+                        cpu_key.Close();
                     }
                     baseKey.Close();
                 }
