@@ -97,14 +97,14 @@ namespace installer
                                 if (!Directory.Exists(config_folder_path))
                                 {
                                     DirectoryInfo dirinfo = Directory.CreateDirectory(config_folder_path);
-                                    DirectorySecurity cdirdsecurity = dirinfo.GetAccessControl();
-                                    SecurityIdentifier MySID = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                                    DirectorySecurity dirsecurity = dirinfo.GetAccessControl();
+                                    SecurityIdentifier everyone_sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                                     // Everyone gets read and execute rights, inherited by files
                                     // and subfolders, so the service and the user-level app can
                                     // both read the profile. The rule is set only when this setup
                                     // creates the folder.
-                                    cdirdsecurity.AddAccessRule(new FileSystemAccessRule(MySID, FileSystemRights.ReadAndExecute, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow));
-                                    dirinfo.SetAccessControl(cdirdsecurity);
+                                    dirsecurity.AddAccessRule(new FileSystemAccessRule(everyone_sid, FileSystemRights.ReadAndExecute, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.None, AccessControlType.Allow));
+                                    dirinfo.SetAccessControl(dirsecurity);
                                 }
                                 File.Copy(gear_configuration.LoadXMLFilePath, config_folder_path + "\\" + file_info.Name, true);
                                 ret = true;
